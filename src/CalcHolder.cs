@@ -16,6 +16,6 @@ public class CalcHolder : MonoBehaviour
     {
         firstNumberDisplay.setNumber(firstNumber);
         secondNumberDisplay.setNumber(secondNumber);
-        operatorSequence.setCurrentChildIndex(operation == MathOperation.ADD ? 0 : 1);
+        operatorSequence.setCurrentChildIndex(operation == MathOperation.ADDITION ? 0 : 1);
     }
 }

@@ -179,7 +179,7 @@ public class EqualsSumGroupsGame : MainGameScript
 
     private void OnFadeEvent(FadeScreen target, FadeState state)
     {
-        if (state == FadeState.FADED)
+        if (state == FadeState.VISIBLE)
         {
             foreach (var box in _allBoxes)
             {
@@ -252,7 +252,7 @@ public class EqualsSumGroupsGame : MainGameScript
 
     private void OnBoxClick(ObjectSequence target, MouseEventType type)
     {
-        if (type == MouseEventType.CLICK && _canClick)
+        if (type == MouseEventType.MOUSE_CLICK && _canClick)
         {
             _clickFXSoundClip.Play();
             // The border list shares index order with _allBoxes because both are filled in the
@@ -395,8 +395,8 @@ public class EqualsSumGroupsGame : MainGameScript
         }
 
         // Adds 1 to turn child index back into the box's number.
-        var leftNumbers = _leftGroupBoxes.Select(box => box.CurrentChildIndex + 1).ToList();
-        var rightNumbers = _rightGroupBoxes.Select(box => box.CurrentChildIndex + 1).ToList();
+        var leftNumbers = _leftGroupBoxes.Select(box => (int)box.CurrentChildIndex + 1).ToList();
+        var rightNumbers = _rightGroupBoxes.Select(box => (int)box.CurrentChildIndex + 1).ToList();
 
         var leftGroupSum = GetGroupSum(leftNumbers);
         var rightGroupSum = GetGroupSum(rightNumbers);

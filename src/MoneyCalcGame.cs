@@ -107,7 +107,7 @@ public class MoneyCalcGame : MainGameScript
             .AddComponent<MouseEventSystem>()
             .MouseEvent += (target, type) =>
         {
-            if (type == MouseEventType.CLICK && _canClick)
+            if (type == MouseEventType.MOUSE_CLICK && _canClick)
             {
                 _clickSound.Play();
                 OnRemoveButtonClick();
@@ -118,7 +118,7 @@ public class MoneyCalcGame : MainGameScript
             .AddComponent<MouseEventSystem>()
             .MouseEvent += (target, type) =>
         {
-            if (type == MouseEventType.CLICK && _canClick)
+            if (type == MouseEventType.MOUSE_CLICK && _canClick)
             {
                 int writtenSum = GetWrittenSum();
                 if (writtenSum < 0)
@@ -184,7 +184,7 @@ public class MoneyCalcGame : MainGameScript
 
     private void OnFade(EduUtils.Visual.FadeScreen.FadeScreen target, EduUtils.Visual.FadeScreen.FadeState state)
     {
-        if (state == EduUtils.Visual.FadeScreen.FadeState.DARK)
+        if (state == EduUtils.Visual.FadeScreen.FadeState.VISIBLE)
         {
             GenerateBanknotesValues(level);
         }
@@ -336,7 +336,7 @@ public class MoneyCalcGame : MainGameScript
 
     private void HandleKeyClick(ObjectSequence target, MouseEventType type)
     {
-        if (type == MouseEventType.CLICK)
+        if (type == MouseEventType.MOUSE_CLICK)
         {
             OnKeyClick((int)target.CurrentChildIndex);
         }

@@ -216,7 +216,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     // The next slot in the word gets the matching letter, which the piece then
                     // copies and flies to.
                     letters[currentLetterIndex].setCurrentChildIndex(GetIndexByLetter(currentWord[currentLetterIndex]));
-                    puzzleLetters[ID].setCurrentChildIndex(letters[currentLetterIndex].CurrentChildIndex);
+                    puzzleLetters[ID].setCurrentChildIndex((int)letters[currentLetterIndex].CurrentChildIndex);
                     puzzleLetters[ID].gameObject.SetActive(true);
                     puzzleLetters[ID].gameObject.transform.DOMove(letters[currentLetterIndex].gameObject.transform.position, moveTime/2).SetEase(Ease.Linear).OnComplete(() =>
                     {

@@ -146,7 +146,7 @@ public class WaterStates : MainGameScript
 
     void LetterClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.CLICK && canClick == true)
+        if (type == MouseEventType.MOUSE_CLICK && canClick == true)
         {
             int indexOfClick = System.Array.IndexOf(letters[imageIndex].elements, target);
 
@@ -242,7 +242,7 @@ public class WaterStates : MainGameScript
 
     void OkButtonClicked(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.CLICK && canClick && canClickOkButton)
+        if (type == MouseEventType.MOUSE_CLICK && canClick && canClickOkButton)
         {
 
 

@@ -38,7 +38,7 @@ namespace MathUtil {
 
         private void doNumberClick(GameObject target, MouseEventType type)
         {
-            if (type == MouseEventType.CLICK)
+            if (type == MouseEventType.MOUSE_CLICK)
             {
                 int index = Array.IndexOf(numberKeys, target);
                 if (MathKeyPressed != null)
@@ -49,7 +49,7 @@ namespace MathUtil {
         }
 
         private void SpecialKeyClick(GameObject target, MouseEventType type) {
-            if (type == MouseEventType.CLICK) {
+            if (type == MouseEventType.MOUSE_CLICK) {
                 MathKeyType mType = (MathKeyType)Array.IndexOf(specialKeys, target);
                 if (MathKeyPressed != null) {
                     MathKeyPressed(mType, -1, target);

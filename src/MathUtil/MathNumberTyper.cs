@@ -5,7 +5,6 @@
  */
 using EduUtils.Visual;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 namespace MathUtil
 {

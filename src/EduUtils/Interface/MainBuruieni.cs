@@ -137,7 +137,7 @@ public class MainBuruieni : MainGameScript
 
     private void helpTextAndSound(GameObject target, MouseEventType type)
     {
-        if (type == MouseEventType.DOWN)
+        if (type == MouseEventType.MOUSE_DOWN)
         {
             // The help bar is collapsed to zero height. The rule text is written only once it has
             // fully opened.
@@ -650,7 +650,7 @@ public class MainBuruieni : MainGameScript
     {
         // A frame already clicked this round is ignored, so the same wrong pick never costs a
         // second life.
-        if (type == MouseEventType.DOWN && canClick && !clickedAlready.Contains(target.gameObject))
+        if (type == MouseEventType.MOUSE_DOWN && canClick && !clickedAlready.Contains(target.gameObject))
         {
 
 

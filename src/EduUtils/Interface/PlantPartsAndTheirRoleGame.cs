@@ -65,7 +65,7 @@ namespace EduUtils.Interface
             {
                 switch (type)
                 {
-                    case MouseEventType.DOWN:
+                    case MouseEventType.MOUSE_DOWN:
                         if (_canClick)
                         {
                             
@@ -94,7 +94,7 @@ namespace EduUtils.Interface
         {
             switch (type)
             {
-                case MouseEventType.DOWN when _canClick:
+                case MouseEventType.MOUSE_DOWN when _canClick:
                 {
                     var index = System.Array.IndexOf(partsButtons, target);
 

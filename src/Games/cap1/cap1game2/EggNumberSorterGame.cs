@@ -1,7 +1,6 @@
 using System.Linq;
 using DG.Tweening;
 using EduUtils;
-using EduUtils.Collider;
 using EduUtils.Common;
 using EduUtils.GameUtil;
 using EduUtils.Interface;

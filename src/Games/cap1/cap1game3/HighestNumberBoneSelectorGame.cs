@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using EduUtils;
+using EduUtils.Events;
 using EduUtils.Common;
 using EduUtils.GameUtil;
 using EduUtils.Interface;

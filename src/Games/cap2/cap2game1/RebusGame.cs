@@ -137,7 +137,7 @@ namespace Games.cap2.cap2game1
         {
             switch (state)
             {
-                case FadeState.ON_MIDDLE:
+                case FadeState.VISIBLE:
                     _wordIndex = 0;
                     GetRandomRebus();
                 

@@ -10,7 +10,6 @@ using EduUtils.Interface;
 using EduUtils.Sound;
 using EduUtils.Visual;
 using EduUtils.Visual.FadeScreen;
-using Unity.Mathematics;
 using UnityEngine;
 
 namespace Games.cap3.cap3game1
@@ -68,7 +67,7 @@ namespace Games.cap3.cap3game1
                 snakeController.IsMoving = true;
             }
             
-            else if (state == FadeState.FULL_BLACK)
+            else if (state == FadeState.VISIBLE)
             {
                 // Uses the index already advanced in OnNumberCollect, so this spawns the next
                 // level's tile count.

@@ -17,7 +17,6 @@ using EduUtils.Sound;
 using EduUtils.Visual;
 using MathUtil;
 using TMPro;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
@@ -110,7 +109,7 @@ namespace Games.cap4.cap4game3
         private void OnCheckButtonClicked(GameObject target, MouseEventType type)
         {
             // Only the press itself counts, and never while an animation holds _canClick false.
-            if (type != MouseEventType.MouseDown || !_canClick)
+            if (type != MouseEventType.MOUSE_DOWN || !_canClick)
                 return;
                 
             int expectedResult = _currentCalc.getResult();
@@ -295,7 +294,7 @@ namespace Games.cap4.cap4game3
 
         private void OnTableKeyClicked(GameObject target, MouseEventType type)
         {
-            if (type != MouseEventType.MouseDown || !_canClick) 
+            if (type != MouseEventType.MOUSE_DOWN || !_canClick) 
                 return;
             
             // Any key press, delete included, re-enables the check button dimmed by

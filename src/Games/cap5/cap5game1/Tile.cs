@@ -30,7 +30,7 @@ namespace Games.cap5.cap5game1
         private void OnTileClick(ObjectSequence target, MouseEventType type)
         {
                    // Locked tiles ignore clicks, so selection cannot change until Unlock.
-                   if(type!=MouseEventType.MouseDown || IsLocked) return;
+                   if(type!=MouseEventType.MOUSE_DOWN || IsLocked) return;
                    IsSelected = !IsSelected;
                    if (IsSelected)
                    {

@@ -116,7 +116,7 @@ namespace Games.cap5.cap5game3
             // _canClick goes false on the first right answer and comes back only when
             // DistributeShapes builds the next row. This stops a second click while the answer is
             // flying.
-            if(type != MouseEventType.MouseDown || !_canClick) return;
+            if(type != MouseEventType.MOUSE_DOWN || !_canClick) return;
             // The click hits the child sprite, so the ObjectSequence sits on its parent. The
             // answer is matched by shape index, not by which option object was clicked.
             int targetIndex = (int)target.transform.parent.GetComponent<ObjectSequence>().CurrentChildIndex;

@@ -56,7 +56,7 @@ namespace Games.cap5.cap5game3
         
         private void OnShapeClick(GameObject target, EduUtils.Events.MouseEventType type)
         {
-            if (type != EduUtils.Events.MouseEventType.MouseDown) return;
+            if (type != EduUtils.Events.MouseEventType.MOUSE_DOWN) return;
             // Uses transform.root, so the answer shapes must be root objects or this lookup
             // misses.
             var shape = target.transform.root.GetComponent<ObjectSequence>();

@@ -4,7 +4,6 @@ using EduUtils.Events;
 using EduUtils.GameUtil;
 using UnityEngine;
 using UnityEngine.Events;
-using DelayedCall = EduUtils.Common.DelayedCall;
 
 namespace Games.cap6.cap6game1
 {

@@ -1,11 +1,9 @@
 using DG.Tweening;
 using EduUtils.Common;
-using EduUtils.Common.Utils;
 using EduUtils.Events;
 using EduUtils.GameUtil;
 using EduUtils.Interface;
 using EduUtils.Sound;
-using EduUtils.Utils;
 using EduUtils.Visual;
 using UnityEngine;
 
@@ -153,7 +151,7 @@ namespace Games.cap6.cap6game1
 
         private void OnNeedleClick(GameObject target, MouseEventType type)
         {
-            if (type == MouseEventType.CLICK && _canClick)
+            if (type == MouseEventType.MOUSE_CLICK && _canClick)
             {
                 _inactiveTime = 0f;
                 _firstConditionTriggered = false;

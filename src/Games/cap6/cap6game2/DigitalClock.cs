@@ -20,7 +20,7 @@ namespace Games.cap6.cap6game2
 
         private void OnClick(GameObject target, MouseEventType type)
         {
-            if (type == MouseEventType.CLICK)
+            if (type == MouseEventType.MOUSE_CLICK)
             {
                 // The value is read back from the displays, so a click during the shuffle reports
                 // the random time shown at that moment.

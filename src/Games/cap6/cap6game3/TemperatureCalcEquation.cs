@@ -20,7 +20,7 @@ namespace Games.cap6.cap6game3
         public void InitCalc(SimpleCalc calc)
         {
             firstTerm.setNumber(calc.FirstTerm);
-            operatorSequence.setCurrentChildIndex(calc.operation == Operation.ADDITION ? 0 : 1);
+            operatorSequence.setCurrentChildIndex(calc.operation == MathOperation.ADDITION ? 0 : 1);
             // The second term is a child index, so it must stay within the sequence's child count.
             secondTerm.setCurrentChildIndex(calc.SecondTerm);
             resultTerm.setNumber(calc.getResult());

@@ -1,11 +1,8 @@
-using Common.GameUtil;
 using DG.Tweening;
-using EduUtils.Common.Addons;
 using EduUtils.Events;
 using EduUtils.GameUtil;
 using EduUtils.Interface;
 using EduUtils.Sound;
-using EduUtils.Utils;
 using EduUtils.Visual;
 using MathUtil;
 using UnityEngine;
@@ -72,7 +69,7 @@ namespace Games.cap6.cap6game3
         /// </summary>
         private void CheckCalc(GameObject target, MouseEventType type)
         {
-            if (type != MouseEventType.CLICK || !_canClick) return;
+            if (type != MouseEventType.MOUSE_CLICK || !_canClick) return;
             
             // The check compares the digit index with the second term, so only terms from 0 to 9
             // can ever be matched.
@@ -101,7 +98,7 @@ namespace Games.cap6.cap6game3
         {
             button.AddComponent<MouseEventSystem>().MouseEvent += (target, type) =>
             {
-                if (type == MouseEventType.CLICK && _canClick)
+                if (type == MouseEventType.MOUSE_CLICK && _canClick)
                 {
                     AdjustTemperature(increment);
                 }

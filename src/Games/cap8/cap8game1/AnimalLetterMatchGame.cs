@@ -1,7 +1,6 @@
 using DG.Tweening;
 using EduUtils.GameUtil;
 using EduUtils.Interface;
-using EduUtils.Over;
 using EduUtils.Sound;
 using EduUtils.Visual;
 using System.Collections;

@@ -33,7 +33,7 @@ namespace Games.cap8.cap8game2
 
         private void OnClick(GameObject target, MouseEventType type)
         {
-            if (type == MouseEventType.Click)
+            if (type == MouseEventType.MOUSE_CLICK)
             {
                 if (!isRotating)
                 {

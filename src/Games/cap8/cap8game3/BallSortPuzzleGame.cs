@@ -57,7 +57,7 @@ namespace Games.cap8.cap8game3
         /// </summary>
         private void OnFade(FadeScreen target, FadeState state)
         {
-            if (state == FadeState.OPAQUE)
+            if (state == FadeState.VISIBLE)
             {
                 Destroy(_currentLevel.gameObject);
                 stars.SetActive(false);

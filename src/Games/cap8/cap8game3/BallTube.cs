@@ -26,7 +26,7 @@ namespace Games.cap8.cap8game3
 
         void OnTubeClicked(GameObject target, MouseEventType type)
         {
-            if (type == MouseEventType.OnClick)
+            if (type == MouseEventType.MOUSE_CLICK)
             {
                 ObjectSequence ball = null;
                 if (_balls.Count > 0)
