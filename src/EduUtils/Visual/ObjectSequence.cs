@@ -13,11 +13,6 @@ namespace EduUtils.Visual
     {
         [SerializeField] private uint currentChildIndex;
 
-        /// <summary>
-        /// Starts on a random child instead of currentChildIndex.
-        /// </summary>
-        [SerializeField] private bool randomStartIndex;
-
         [NonSerialized] private GameObject[] _children;
         [NonSerialized] private bool _initialized;
 
@@ -88,7 +83,7 @@ namespace EduUtils.Visual
             if (!_initialized)
             {
                 _initialized = true;
-                Show(randomStartIndex ? UnityEngine.Random.Range(0, _children.Length) : (int)currentChildIndex);
+                Show((int)currentChildIndex);
             }
         }
 
