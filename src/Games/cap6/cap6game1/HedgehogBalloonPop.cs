@@ -115,9 +115,9 @@ namespace Games.cap6.cap6game1
             // The default 0.1 adds 10 per pop, so ten pops reach 100.
             scalingBar.precentage += scaleFactor * 100;
 
-            // _canClick is false after a win, which stops needle input and the hint timer. Later
-            // pops before cleanup would call OnWin again.
-            if (scalingBar.precentage >= 100f)
+            // _canClick is false after a win, which stops needle input and the hint timer, and
+            // keeps later pops before cleanup from winning again.
+            if (scalingBar.precentage >= 100f && _canClick)
             {
                 Debug.Log("Win");
                 _winFX.Play();

@@ -58,8 +58,8 @@ namespace Games.cap6.cap6game2
             clockController.SetClock();
             Debug.Log($"Asking Hour: {clockController}");
             // The five decoys plus the correct time give six strings. digitalClocks must not have
-            // more entries than that, or indexing fails. Decoys may repeat the answer or each
-            // other.
+            // more entries than that, or indexing fails. Decoys differ from the answer and from
+            // each other.
             _allHours = clockController.OtherHoursStrings.Append(clockController.ToString()).ToArray();
             ArrayUtils.randomize(ref _allHours);
             for (int i = 0; i < digitalClocks.Length; i++)
