@@ -88,6 +88,7 @@ namespace Games.cap7.cap7game1
             // pipe of the path.
             robotSequence.setCurrentChildIndex(firstPipeGridPoint.x);
             _firstPipe = grid.getChild(firstPipeGridPoint).GetComponent<Pipe>();
+            _allPipes.Clear();
 
             for (int i = 0; i < grid.rows; i++)
             {
@@ -96,9 +97,9 @@ namespace Games.cap7.cap7game1
                     Pipe pipe = grid.getChild(new GridPoint(i, j)).GetComponent<Pipe>();
                     ObjectSequence sequence = pipe.PipeSequence;
 
-                    // This runs on every re-initialisation, so handlers and _allPipes entries
-                    // accumulate across rounds; a click then plays the sound once per round
-                    // played.
+                    // This runs on every re-initialisation, so the old handler is taken off first
+                    // and _allPipes is refilled from empty.
+                    pipe.OnClick -= OnPipeClick;
                     pipe.OnClick += OnPipeClick;
                     pipe.SetState(0);
 
