@@ -75,6 +75,7 @@ namespace Games.cap8.cap8game2
         private void SpawnWaste()
         {
             ObjectSequence waste = Instantiate(wastePrefab, spawnPoint.position, Quaternion.identity);
+            waste.setRandomCurrentChildIndex();
             waste.transform.DOMove(endPoint.position, wasteSpeed).SetEase(Ease.Linear).OnComplete(() =>
             {
                 // The bin is sampled when the jump starts and again when it lands; the landing
