@@ -163,8 +163,7 @@ namespace Games.cap5.cap5game3
                 Debug.Log("Incorrect!");
                 //Incorrect! →  Play effect + grayscale
                 target.GetComponent<MouseEventSystem>().MouseEvent -= HandleSequenceClick;
-                // The grayscale component is never removed in this script. AddSequenceAnswerEvents
-                // also subscribes again every round without removing earlier handlers.
+                // The grayscale component is never removed in this script.
                 target.AddComponent<EDUGrayscale>();
                 _badClickFXSound.Play();
                 if (lifeHUD.decreaseLifes() <= 0)
@@ -218,6 +217,8 @@ namespace Games.cap5.cap5game3
         {
             foreach (var answerOption in answerOptions)
             {
+                // Removed first, so a child that is current in several rounds is subscribed once.
+                answerOption.CurrentChild.gameObject.GetOrAddComponent<MouseEventSystem>().MouseEvent -= HandleSequenceClick;
                 answerOption.CurrentChild.gameObject.GetOrAddComponent<MouseEventSystem>().MouseEvent += HandleSequenceClick;
             }
         }
@@ -226,8 +227,8 @@ namespace Games.cap5.cap5game3
 
         /// <summary>
         /// Builds three distinct option indexes: the shape at position 1 (equal to the answer for
-        /// the usual repeating rows) plus two other shapes from the row. If the row holds fewer
-        /// than three distinct shapes, the do/while loops never end.
+        /// the usual repeating rows) plus two other shapes from the row. A row of only two
+        /// distinct shapes takes its third option from all of shapePrefab's shapes.
         /// </summary>
         private void SetAnswerOptions()
         {
@@ -248,7 +249,9 @@ namespace Games.cap5.cap5game3
             indexOptions.Add(randomIndex);
             do
             {
-                randomIndex = (int)spawnedShapes[randmizer.getRandom()].CurrentChildIndex;
+                randomIndex = randmizer.randomRule.hasNumbersLeft()
+                    ? (int)spawnedShapes[randmizer.getRandom()].CurrentChildIndex
+                    : UnityEngine.Random.Range(0, shapePrefab.children.Length);
             } while (randomIndex == indexOptions[0] || randomIndex == indexOptions[1]);
             indexOptions.Add(randomIndex);
             
