@@ -134,7 +134,7 @@ namespace Games.cap1.cap1game3
                 Debug.Log("Bad");
 
 
-                // A wrong bone is locked and stays visible. Clicking stays enabled so the player
+                // A wrong bone is locked and hidden. Clicking stays enabled so the player
                 // can try the remaining bones.
                 Object.Instantiate(poofFX, target.transform.position, Quaternion.identity);
                 target.Lock();

@@ -76,8 +76,8 @@ namespace Games.cap2.cap2game2
 
         private void ScaleBar()
         {
-            // Drains at a constant rate per tween, so a bar restarted higher needs proportionally
-            // longer to hit 0.
+            // Drains linearly over pinguinBarTime, so a bar restarted higher drains faster and
+            // still hits 0 after pinguinBarTime.
             tw = DOTween.To(() => pinguinBar.precentage, x => pinguinBar.precentage = x, 0, pinguinBarTime)
                 .SetDelay(Random.value).SetEase(Ease.Linear).OnComplete(() =>
                
