@@ -140,7 +140,9 @@ public class MainBuruieni : MainGameScript
         if (type == MouseEventType.MOUSE_DOWN)
         {
             // The help bar is collapsed to zero height. The rule text is written only once it has
-            // fully opened.
+            // fully opened; the rule is read out at once.
+            curSound = sManager.addSound(hangok[soundNr], "SFX");
+            curSound.Play();
             helpBar.transform.DOScale(new Vector3(1.0f, 1.0f, 0.0f), 0.2f).SetEase(Ease.Linear).OnComplete(showText);
         }
     }
