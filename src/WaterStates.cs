@@ -250,6 +250,12 @@ public class WaterStates : MainGameScript
             {
                 canClick = false;
 
+                if (clickedSilabe != null)
+                {
+                    clickedSilabe.GetComponent<SilabeController>().shadow.SetActive(false);
+                    clickedSilabe = null;
+                }
+
                 Debug.Log("Good Click");
                 sManager.Play(goodSFXClip);
 
