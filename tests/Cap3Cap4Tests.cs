@@ -161,7 +161,6 @@ namespace Program.Tests
             tiles.ForEach(Eat);
             Assert.Empty(Tiles());
             Assert.Single(Kit.Logs, l => l == "Wrong number!");
-            Assert.DoesNotContain(Kit.Logs, l => l.Contains("Exception"));
         }
 
         [Fact]

@@ -147,7 +147,7 @@ namespace Games.cap3.cap3game1
         private IEnumerator EnableBodyCollider(Transform target)
         {
             yield return new WaitForSeconds(1f);
-            if (target != null) target.GetComponent<Collider2D>().enabled = true;
+            target.GetComponent<Collider2D>().enabled = true;
         }
 
         /// <summary>
