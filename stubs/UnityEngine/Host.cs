@@ -60,7 +60,8 @@ namespace UnityEngine
             Application.ClearLogSubscribers();
         }
 
-        /// <summary>Runs one frame in Unity's order (see HOST_API.md).</summary>
+        /// <summary>Runs one frame in Unity's order: FixedUpdate, physics, input and mouse messages, Start, Update,
+        /// coroutines, Invoke, tweens, LateUpdate, end-of-frame coroutines, Destroy.</summary>
         public static void Frame()
         {
             Time.frameCount++;
@@ -319,11 +320,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb)
                 {
                     coroutines.FindAll(co => co.owner == mb).ForEach(co => co.Stop());
-                    if (mb.onEnableSent)
-                    {
-                        mb.onEnableSent = false;
-                        Messages.Send(mb, "OnDisable");
-                    }
+                    SendOnDisable(mb);
                 }
             }
         }
@@ -335,7 +332,15 @@ namespace UnityEngine
                 mb.onEnableSent = true;
                 Messages.Send(mb, "OnEnable");
             }
-            else if (!mb.enabled && mb.onEnableSent)
+            else if (!mb.enabled)
+            {
+                SendOnDisable(mb);
+            }
+        }
+
+        private static void SendOnDisable(MonoBehaviour mb)
+        {
+            if (mb.onEnableSent)
             {
                 mb.onEnableSent = false;
                 Messages.Send(mb, "OnDisable");
@@ -390,11 +395,7 @@ namespace UnityEngine
             }
             coroutines.FindAll(co => co.owner == mb).ForEach(co => co.Stop());
             invokes.RemoveAll(i => i.owner == mb);
-            if (mb.onEnableSent)
-            {
-                mb.onEnableSent = false;
-                Messages.Send(mb, "OnDisable");
-            }
+            SendOnDisable(mb);
             if (mb.awoken)
             {
                 Messages.Send(mb, "OnDestroy");

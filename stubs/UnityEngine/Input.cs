@@ -7,9 +7,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow = 273,
         DownArrow = 274,
@@ -32,7 +29,6 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button) => _buttons[button];
         public static bool GetMouseButtonDown(int button) => _buttons[button] && !_previousButtons[button];
-        public static bool GetKey(KeyCode key) => _keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _keys.Contains(key) && !_previousKeys.Contains(key);
 
         internal static void NewFrame()

@@ -37,11 +37,12 @@ namespace EduUtils.Sound
         }
 
         /// <summary>
-        /// Registers clip in group (e.g. "SFX") and returns the handle that plays it.
+        /// Registers clip and returns the handle that plays it. The group (e.g. "SFX") names what the
+        /// sound is; every group plays through the same sources.
         /// </summary>
         public SoundClip addSound(AudioClip clip, string group = "SFX")
         {
-            return new SoundClip(this, clip, group);
+            return new SoundClip(this, clip);
         }
 
         /// <summary>
@@ -120,13 +121,10 @@ namespace EduUtils.Sound
 
         public AudioClip Clip { get; }
 
-        public string Group { get; }
-
-        public SoundClip(SoundManager manager, AudioClip clip, string group)
+        public SoundClip(SoundManager manager, AudioClip clip)
         {
             _manager = manager;
             Clip = clip;
-            Group = group;
         }
 
         public override void Play()
