@@ -184,6 +184,19 @@ namespace Program.Tests
             Assert.Equal((0, -1), Move(KeyCode.DownArrow));
             Assert.Equal((0, -1), Move(KeyCode.W));
         }
+
+        [Fact]
+        public void AWallHitInTheFirstSecondSendsTheSnakeBackHeadingRight()
+        {
+            Build(new[] { 1 }, 3);
+            Tiles().ForEach(t => Object.Destroy(t.gameObject));
+            Host.PressKey(KeyCode.W);
+            Host.RunUntil(() => Kit.Logs.Contains("Wall hit!"), 1);
+            Host.RunUntil(() => CellOf(_snake) != (0, 0), 1);
+            Assert.Equal((1, 0), CellOf(_snake));
+            Host.RunSeconds(1);
+            Assert.DoesNotContain(Kit.Logs, l => l.Contains("Exception"));
+        }
     }
 
     public class PlantedTreeGameTests

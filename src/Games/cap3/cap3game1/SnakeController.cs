@@ -32,7 +32,8 @@ namespace Games.cap3.cap3game1
         [SerializeField] private bool moveThroughWalls = false;
         
         /// <summary>
-        /// Buffered turn: the last allowed key before a tick wins, and it is zero after StopSnake.
+        /// Buffered turn: the last allowed key before a tick wins, and it is zero after StopSnake
+        /// and ResetState.
         /// </summary>
         private Vector2Int _input;
         private float _nextUpdate;
@@ -147,7 +148,9 @@ namespace Games.cap3.cap3game1
         private IEnumerator EnableBodyCollider(Transform target)
         {
             yield return new WaitForSeconds(1f);
-            target.GetComponent<Collider2D>().enabled = true;
+            // A reset within that second has destroyed the segment.
+            if (target != null)
+                target.GetComponent<Collider2D>().enabled = true;
         }
 
         /// <summary>
@@ -158,6 +161,7 @@ namespace Games.cap3.cap3game1
         public void ResetState(bool destroySegments = true)
         {
             direction = Vector2Int.right;
+            _input = Vector2Int.zero;
             var storeSegmentCount = _segments.Count - 1;
             transform.position = Vector3.zero;
 
