@@ -242,8 +242,8 @@ namespace Games.cap7.cap7game1
         }
 
         /// <summary>
-        /// Follows output to input from pipe to pipe. The loop has no visited set, so it keeps
-        /// going only while each pipe's output touches a different pipe.
+        /// Follows output to input from pipe to pipe, and stops where the chain closes on a pipe
+        /// already in it.
         /// </summary>
         private List<Pipe> GetConnectedPipes(Pipe firstPipe)
         {
@@ -265,6 +265,8 @@ namespace Games.cap7.cap7game1
                 // Called a second time because the first call only tested for null; both calls
                 // also write inputIndex on the pipe they find.
                 currentPipe = GetConnectedPipe(currentPipe, allPipes);
+                if (connectedPipes.Contains(currentPipe))
+                    break;
                 connectedPipes.Add(currentPipe);
             }
 
