@@ -154,9 +154,9 @@ namespace EduUtils.Interface
                 {
                     if (_isScaled)
                     {
+                        _isScaled = false;
                         if (!_clickedParts.Contains(target))
                         {
-                            _isScaled = false;
                             target.transform.DOKill();
                             target.transform.localScale = Vector3.one;
                         }
