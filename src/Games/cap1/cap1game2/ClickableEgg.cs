@@ -48,6 +48,7 @@ namespace Games.cap1.cap1game2
         private void Awake()
         {
             _initialPosition = transform.position;
+            _initialSortingOrder = EggRenderer.sortingOrder;
         }
 
 
