@@ -48,6 +48,7 @@ namespace MathUtil
         /// </summary>
         public void Configure()
         {
+            configured = false;
             operations = new List<MathOperation>();
 
             if (useAddition)
