@@ -62,6 +62,7 @@ namespace MathUtil
             foreach (ObjectSequence seq in digits) {
                 seq.setCurrentChildIndex(NoValueIndex);
             }
+            value = Value;
             currentTypingIndex = 0;
         }
 
@@ -78,6 +79,13 @@ namespace MathUtil
             }
 
             showCarret();
+        }
+
+        private void OnDestroy()
+        {
+            if (keyboard != null) {
+                keyboard.MathKeyPressed -= Keyboard_MathKeyPressed;
+            }
         }
 
         private void Keyboard_MathKeyPressed(MathKeyType keyType, int keyValue, GameObject key)
@@ -100,6 +108,7 @@ namespace MathUtil
                     currentTypingIndex --;
                 }
                 digits[currentTypingIndex].setCurrentChildIndex(NoValueIndex);
+                value = Value;
 
                 showCarret();
             }
