@@ -184,6 +184,10 @@ namespace Program.Tests
         {
             Assert.Equal(0, Kit.RunToEnd(30));
             Assert.Equal(2, Kit.Logs.Count(l => l == "Incorrect"));
+            // The game is over: no more waste comes.
+            Host.RunSeconds(15);
+            Assert.Equal(2, Kit.Logs.Count(l => l == "Incorrect"));
+            Assert.Null(GameObject.Find("Waste(Clone)"));
         }
 
         [Fact]

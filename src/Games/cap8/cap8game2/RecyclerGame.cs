@@ -104,8 +104,8 @@ namespace Games.cap8.cap8game2
                             if (lifeHud.decreaseLifes() <= 0)
                             {
                                 Debug.Log("Game Over");
-                                // Spawning is not cancelled here, unlike on a win.
                                 die(0);
+                                CancelInvoke();
                             }
                         }
                         Destroy(waste.gameObject);
