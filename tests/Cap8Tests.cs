@@ -340,16 +340,20 @@ namespace Program.Tests
             Assert.Equal(tubes[0].GetNextPosition().y, ball.transform.position.y, 3);
         }
 
-        [Fact]
-        public void InitLevelDealsTheBallsOfTheColoursOverTheTubes()
+        [Theory]
+        [InlineData(5, 12, 3)]
+        [InlineData(3, 7, 2)]
+        [InlineData(2, 6, 1)]
+        public void InitLevelDealsTheBallsOfTheColoursOverTheTubes(int tubeCount, int ballCount, int colorCount)
         {
-            Start(5, 12, 3);
+            Start(tubeCount, ballCount, colorCount);
             var tubes = Tubes;
-            Assert.Equal(5, tubes.Count);
+            Assert.Equal(tubeCount, tubes.Count);
             Assert.All(tubes, t => Assert.InRange(Balls(t).Count, 1, 4));
             var colours = tubes.SelectMany(Balls).GroupBy(c => c).ToList();
-            Assert.Equal(3, colours.Count);
-            Assert.All(colours, c => Assert.Equal(4, c.Count()));
+            Assert.Equal(colorCount, colours.Count);
+            Assert.Equal(ballCount, colours.Sum(c => c.Count()));
+            Assert.All(colours, c => Assert.InRange(c.Count(), ballCount / colorCount, (ballCount + colorCount - 1) / colorCount));
         }
     }
 }

@@ -66,10 +66,9 @@ namespace Games.cap8.cap8game3
             }
 
             allColors = new List<int>();
-            // Each pass adds colorCount entries, so this yields colorCount * (ballCount / 2)
-            // colours; with 3 colours and 8 balls that is 12 entries for 8 balls, and the first 8
-            // are used in order.
-            for (int i = 0; i < config.ballCount / 2; i++)
+            // Each pass adds colorCount entries, until there is one for every ball; with 3 colours
+            // and 8 balls that is 9 entries for 8 balls, and the first 8 are used in order.
+            for (int i = 0; i < (config.ballCount + config.colorCount - 1) / config.colorCount; i++)
             {
                 allColors.AddRange(colorsForLevel);
             }
