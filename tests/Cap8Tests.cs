@@ -269,7 +269,7 @@ namespace Program.Tests
             Host.RunUntil(() => Level.CanSwap || _stars.activeSelf, 5);
         }
 
-        /// <summary>The fewest moves (from, to) that leave every non-empty tube full of one colour.</summary>
+        /// <summary>The fewest moves (from, to) that leave every non-empty tube holding one colour.</summary>
         private static List<(int, int)> Solve(List<List<uint>> start)
         {
             var queue = new Queue<(List<List<uint>> state, List<(int, int)> moves)>();
@@ -278,7 +278,7 @@ namespace Program.Tests
             while (queue.Count > 0)
             {
                 var (state, moves) = queue.Dequeue();
-                if (state.All(t => t.Count == 0 || t.Count == 4 && t.All(c => c == t[0])))
+                if (state.All(t => t.All(c => c == t[0])))
                 {
                     return moves;
                 }
@@ -306,8 +306,9 @@ namespace Program.Tests
         [Fact]
         public void SolvingEveryLevelWins()
         {
-            Start(3, 8, 2, 4, 8, 2);
-            for (var level = 0; level < 2; level++)
+            // The last level's colours have 3, 3 and 2 balls: no tube of one colour is full.
+            Start(3, 8, 2, 4, 8, 2, 4, 8, 3);
+            for (var level = 0; level < 3; level++)
             {
                 Host.RunUntil(() => Level.CanSwap, 5);
                 var tubes = Tubes;
@@ -319,7 +320,7 @@ namespace Program.Tests
                 Assert.True(_stars.activeSelf);
             }
             Assert.Equal(1, Kit.RunToEnd(5));
-            Assert.Equal(2, Kit.Logs.Count(l => l == "Level Complete"));
+            Assert.Equal(3, Kit.Logs.Count(l => l == "Level Complete"));
         }
 
         [Fact]

@@ -68,12 +68,12 @@ namespace Games.cap8.cap8game3
         }
 
         /// <summary>
-        /// True only when the tube is full and every ball shows the same child index, meaning one
-        /// colour. Partly filled tubes never count.
+        /// True when the tube holds balls and every ball shows the same child index, meaning one
+        /// colour; a partly filled tube counts too.
         /// </summary>
         public bool SquenceEqual()
         {
-            if (_balls.Count != ballPositions.Length)
+            if (_balls.Count == 0)
             {
                 return false;
             }
