@@ -101,7 +101,7 @@ namespace Program.Tests
                 Host.RunUntil(() => Kit.Result != null || WordsShown > word, 5);
             }
             Assert.Equal(1, Kit.Result);
-            Assert.InRange(WordsShown, 4, 6);
+            Assert.InRange(WordsShown, 3, 5);
             Assert.Contains(Words[1], w => Kit.Logs.Last(l => l.StartsWith("Word: ")).Replace(" ", "") == "Word:" + w);
             Assert.DoesNotContain(Kit.Logs, l => l.Contains("Bad!") || l.Contains("Exception"));
         }

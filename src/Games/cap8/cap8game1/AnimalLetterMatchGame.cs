@@ -303,11 +303,12 @@ namespace Games.cap8.cap8game1
         }
 
         /// <summary>
-        /// The next word is set up before the counts are decreased, so the category switch happens
-        /// on the word after the count reaches zero.
+        /// The counts are decreased for the finished word before the next word is set up, so the
+        /// category switch happens on the word after the first count reaches zero.
         /// </summary>
         private void EffectDone(EduUtils.Events.ParticleSystemEvent target)
         {
+            UpdateWordCounts();
             if (_firstLevelWordsCount == 0 && _secondLevelWordsCount == 0)
             {
                 Debug.Log("END GAME!");
@@ -316,7 +317,6 @@ namespace Games.cap8.cap8game1
             else
             {
                 InitEllipse();
-                UpdateWordCounts();
             }
         }
 
