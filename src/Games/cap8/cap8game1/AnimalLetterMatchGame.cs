@@ -115,7 +115,10 @@ namespace Games.cap8.cap8game1
 
             pointRandom = new Randomizer(spawnPoints);
 
-            SetupCategory(_category1, firstCategoryWordSequences);
+            if (_levelIndex < 1)
+            {
+                SetupCategory(_category1, firstCategoryWordSequences);
+            }
             StartCoroutine(SpawnLetters());
         }
 
@@ -129,15 +132,17 @@ namespace Games.cap8.cap8game1
 
         private void SetupCategory(string[] category, ObjectSequence wordTemplate)
         {
+            if (_currentCategory != category)
+            {
+                _categoryRandomizer = new Randomizer(category);
+            }
             _currentCategory = category;
             _currentWordTemplate = wordTemplate;
-            _categoryRandomizer = new Randomizer(category);
         }
 
         private IEnumerator SpawnLetters()
         {
-            // Creating a new randomizer from _category2 for each word may repeat words that were
-            // already shown.
+            // The randomizer is made once per category, so no word repeats within the game.
             if (_levelIndex >= 1)
             {
                 SetupCategory(_category2, secondCategoryWordSequences);
