@@ -145,9 +145,8 @@ namespace Games.cap8.cap8game3
         {
             // Calculeaza distanta si viteza miscarii
 
-            float horizontalDistance = Vector3.Distance(ball.transform.position, toTube.transform.position);
-            // The same duration is reused for the vertical leg, so the drop takes as long as the
-            // horizontal move, not a time based on its own height.
+            float horizontalDistance = Mathf.Abs(ball.transform.position.x - toTube.transform.position.x);
+            // Each leg takes a time based on its own length, at swapSpeed units per second.
             float horizontalDuration = horizontalDistance / swapSpeed;
 
             // Creeaza o secventa de animatie DOTween
@@ -163,7 +162,7 @@ namespace Games.cap8.cap8game3
             // Animeaza miscare pe verticala
             moveSequence.Append(ball.transform.DOMoveY(
                 toTube.GetNextPosition().y,
-                horizontalDuration
+                Mathf.Abs(ball.transform.position.y - toTube.GetNextPosition().y) / swapSpeed
             ).SetEase(Ease.Linear));
 
             // Actiuni de finalizare
