@@ -101,7 +101,7 @@ namespace Program.Tests
                 Host.RunUntil(() => Kit.Result != null || WordsShown > word, 5);
             }
             Assert.Equal(1, Kit.Result);
-            Assert.InRange(WordsShown, 4, 6);
+            Assert.InRange(WordsShown, 3, 5);
             Assert.Contains(Words[1], w => Kit.Logs.Last(l => l.StartsWith("Word: ")).Replace(" ", "") == "Word:" + w);
             Assert.DoesNotContain(Kit.Logs, l => l.Contains("Bad!") || l.Contains("Exception"));
         }
@@ -184,6 +184,10 @@ namespace Program.Tests
         {
             Assert.Equal(0, Kit.RunToEnd(30));
             Assert.Equal(2, Kit.Logs.Count(l => l == "Incorrect"));
+            // The game is over: no more waste comes.
+            Host.RunSeconds(15);
+            Assert.Equal(2, Kit.Logs.Count(l => l == "Incorrect"));
+            Assert.Null(GameObject.Find("Waste(Clone)"));
         }
 
         [Fact]
@@ -265,7 +269,7 @@ namespace Program.Tests
             Host.RunUntil(() => Level.CanSwap || _stars.activeSelf, 5);
         }
 
-        /// <summary>The fewest moves (from, to) that leave every non-empty tube full of one colour.</summary>
+        /// <summary>The fewest moves (from, to) that leave every non-empty tube holding one colour.</summary>
         private static List<(int, int)> Solve(List<List<uint>> start)
         {
             var queue = new Queue<(List<List<uint>> state, List<(int, int)> moves)>();
@@ -274,7 +278,7 @@ namespace Program.Tests
             while (queue.Count > 0)
             {
                 var (state, moves) = queue.Dequeue();
-                if (state.All(t => t.Count == 0 || t.Count == 4 && t.All(c => c == t[0])))
+                if (state.All(t => t.All(c => c == t[0])))
                 {
                     return moves;
                 }
@@ -302,8 +306,9 @@ namespace Program.Tests
         [Fact]
         public void SolvingEveryLevelWins()
         {
-            Start(3, 8, 2, 4, 8, 2);
-            for (var level = 0; level < 2; level++)
+            // The last level's colours have 3, 3 and 2 balls: no tube of one colour is full.
+            Start(3, 8, 2, 4, 8, 2, 4, 8, 3);
+            for (var level = 0; level < 3; level++)
             {
                 Host.RunUntil(() => Level.CanSwap, 5);
                 var tubes = Tubes;
@@ -315,7 +320,7 @@ namespace Program.Tests
                 Assert.True(_stars.activeSelf);
             }
             Assert.Equal(1, Kit.RunToEnd(5));
-            Assert.Equal(2, Kit.Logs.Count(l => l == "Level Complete"));
+            Assert.Equal(3, Kit.Logs.Count(l => l == "Level Complete"));
         }
 
         [Fact]
@@ -336,16 +341,20 @@ namespace Program.Tests
             Assert.Equal(tubes[0].GetNextPosition().y, ball.transform.position.y, 3);
         }
 
-        [Fact]
-        public void InitLevelDealsTheBallsOfTheColoursOverTheTubes()
+        [Theory]
+        [InlineData(5, 12, 3)]
+        [InlineData(3, 7, 2)]
+        [InlineData(2, 6, 1)]
+        public void InitLevelDealsTheBallsOfTheColoursOverTheTubes(int tubeCount, int ballCount, int colorCount)
         {
-            Start(5, 12, 3);
+            Start(tubeCount, ballCount, colorCount);
             var tubes = Tubes;
-            Assert.Equal(5, tubes.Count);
+            Assert.Equal(tubeCount, tubes.Count);
             Assert.All(tubes, t => Assert.InRange(Balls(t).Count, 1, 4));
             var colours = tubes.SelectMany(Balls).GroupBy(c => c).ToList();
-            Assert.Equal(3, colours.Count);
-            Assert.All(colours, c => Assert.Equal(4, c.Count()));
+            Assert.Equal(colorCount, colours.Count);
+            Assert.Equal(ballCount, colours.Sum(c => c.Count()));
+            Assert.All(colours, c => Assert.InRange(c.Count(), ballCount / colorCount, (ballCount + colorCount - 1) / colorCount));
         }
     }
 }

@@ -66,10 +66,9 @@ namespace Games.cap8.cap8game3
             }
 
             allColors = new List<int>();
-            // Each pass adds colorCount entries, so this yields colorCount * (ballCount / 2)
-            // colours; with 3 colours and 8 balls that is 12 entries for 8 balls, and the first 8
-            // are used in order.
-            for (int i = 0; i < config.ballCount / 2; i++)
+            // Each pass adds colorCount entries, until there is one for every ball; with 3 colours
+            // and 8 balls that is 9 entries for 8 balls, and the first 8 are used in order.
+            for (int i = 0; i < (config.ballCount + config.colorCount - 1) / config.colorCount; i++)
             {
                 allColors.AddRange(colorsForLevel);
             }
@@ -146,9 +145,8 @@ namespace Games.cap8.cap8game3
         {
             // Calculeaza distanta si viteza miscarii
 
-            float horizontalDistance = Vector3.Distance(ball.transform.position, toTube.transform.position);
-            // The same duration is reused for the vertical leg, so the drop takes as long as the
-            // horizontal move, not a time based on its own height.
+            float horizontalDistance = Mathf.Abs(ball.transform.position.x - toTube.transform.position.x);
+            // Each leg takes a time based on its own length, at swapSpeed units per second.
             float horizontalDuration = horizontalDistance / swapSpeed;
 
             // Creeaza o secventa de animatie DOTween
@@ -164,7 +162,7 @@ namespace Games.cap8.cap8game3
             // Animeaza miscare pe verticala
             moveSequence.Append(ball.transform.DOMoveY(
                 toTube.GetNextPosition().y,
-                horizontalDuration
+                Mathf.Abs(ball.transform.position.y - toTube.GetNextPosition().y) / swapSpeed
             ).SetEase(Ease.Linear));
 
             // Actiuni de finalizare
