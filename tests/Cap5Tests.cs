@@ -16,14 +16,20 @@ namespace Program.Tests
     public class Cap5WordSearchTests
     {
         private const string Letters = "AĂÂBCDEFGHIJÎLMNOPRSTȚUVZȘ";
-        private readonly WordSearchGame _game;
-        private readonly GridRep _grid;
-        private readonly LifeHUD _lives;
+        private WordSearchGame _game;
+        private GridRep _grid;
+        private LifeHUD _lives;
         private readonly List<TileWord[]> _tileWords = new List<TileWord[]>();
 
         public Cap5WordSearchTests()
         {
+            Build(new[] { "CAL", "MARE" }, new[] { "SOARE" });
+        }
+
+        private void Build(params string[][] levels)
+        {
             Kit.Reset();
+            _tileWords.Clear();
             _grid = Scene.Obj("Grid").AddComponent<GridRep>();
             for (var r = 0; r < 6; r++)
             {
@@ -42,7 +48,7 @@ namespace Program.Tests
             }
             var configType = typeof(WordSearchGame).GetNestedType("LevelConfig", System.Reflection.BindingFlags.NonPublic);
             var configs = new List<object>();
-            foreach (var words in new[] { new[] { "CAL", "MARE" }, new[] { "SOARE" } })
+            foreach (var words in levels)
             {
                 var tileWords = words.Select(w =>
                 {
@@ -133,6 +139,22 @@ namespace Program.Tests
             Host.RunSeconds(0.2f);
             Assert.True(mare.Concat(words["CAL"]).All(t => !t.IsSelected));
             Assert.Equal(0, Kit.Result);
+        }
+
+        [Fact]
+        public void SixWordsFillingTheGridAreAllPlacedAndFound()
+        {
+            // Six words of six letters fit a 6x6 grid only as six rows or six columns.
+            UnityEngine.Random.InitState(2);
+            Build(new[] { "CASTEL", "PISICA", "BALENA", "CAMERA", "FLOARE", "PĂDURE" });
+            var words = Words();
+            Assert.Equal(6, words.Count);
+            foreach (var word in words)
+            {
+                word.Value.ForEach(Click);
+                Host.Frame();
+            }
+            Assert.Equal(1, Kit.RunToEnd());
         }
     }
 

@@ -410,8 +410,8 @@ namespace Games.cap5.cap5game1
           // are ever chosen.
           WordDirection selectedDirection = (WordDirection)(Random.Range(0, 2));
           Debug.Log("Word direction: " + selectedDirection);
-          // A word gets up to 100 random starts; a word that fits nowhere is skipped with a
-          // warning and gets no group.
+          // A word gets up to 100 random starts; when it fits nowhere, the grid is cleared and
+          // every word is placed again.
           GridPoint randomStartPoint = grid.getRandomPoint();
 
           if (CanPlaceWord(word, randomStartPoint, selectedDirection))
@@ -425,6 +425,12 @@ namespace Games.cap5.cap5game1
         if (!placed)
         {
           Debug.LogWarning("Could not place the word: " + word);
+          // A word left out would keep its level from ever being finished. RemoveTileEvents
+          // sets every tile back to index 0 (empty).
+          RemoveTileEvents();
+          _tileGroups.Clear();
+          PlaceWordsInGrid();
+          return;
         }
       }
     }
