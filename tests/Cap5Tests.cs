@@ -279,18 +279,37 @@ namespace Program.Tests
             Assert.Equal(0, Kit.Result);
         }
 
-        [Fact]
-        public void ShapePuzzleRightOptionReplacesTheQuestionMarkAndGoesToTheCipher()
+        private static ShapePuzzleGame Puzzle(out ObjectSequence[] options, out Transform slot)
         {
             Kit.Reset();
-            var options = Options();
-            var slot = Scene.Obj("Slot", null, 0, 3.5f).transform;
+            options = Options();
+            slot = Scene.Obj("Slot", null, 0, 3.5f).transform;
             var umbrella = Scene.Add<UmbrellaCipher>(Scene.Obj("Umbrella"), "cipherTransforms", new[] { slot });
             var level = new Games.cap5.cap5game3.LevelConfig();
             Host.SetField(level, "shapeCount", 5);
             var game = Scene.Add<ShapePuzzleGame>(Scene.Obj("Game"), "levelConfigs", new[] { level }, "answerShapes", options,
                 "umbrellaCipher", umbrella, "questionMarkPrefab", Host.NewPrefab("QuestionMark"), "shapeSequencePrefab", ShapePrefab());
             Host.Frame();
+            return game;
+        }
+
+        [Fact]
+        public void ShapePuzzleOffersTheAnswerOnceBesideTwoOtherShapes()
+        {
+            for (var seed = 0; seed < 10; seed++)
+            {
+                UnityEngine.Random.InitState(seed);
+                var game = Puzzle(out var options, out _);
+                var shown = options.Select(o => o.CurrentChildIndex).ToList();
+                Assert.Equal(3, shown.Distinct().Count());
+                Assert.Contains(Host.GetField<ObjectSequence>(game, "correctShape").CurrentChildIndex, shown);
+            }
+        }
+
+        [Fact]
+        public void ShapePuzzleRightOptionReplacesTheQuestionMarkAndGoesToTheCipher()
+        {
+            var game = Puzzle(out var options, out var slot);
             var correct = Host.GetField<ObjectSequence>(game, "correctShape");
             Host.Click(options.First(o => o.CurrentChildIndex != correct.CurrentChildIndex).CurrentChild);
             Host.RunSeconds(1.5f);

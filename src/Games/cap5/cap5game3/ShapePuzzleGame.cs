@@ -156,11 +156,10 @@ namespace Games.cap5.cap5game3
             correctShape = shapes[shapes.Count-1];
             
             //randomize the options
-            var randomizer = new Randomizer(0,logicalStringLength,false);
-            // This blocks a row position equal to the answer's index value, not the answer's
-            // position. Distractors come from positions 0..logicalStringLength-1, so they may
-            // repeat each other or the answer.
-            randomizer.randomRule.addBlock((int)shapes[shapes.Count-1].CurrentChildIndex);
+            var randomizer = new Randomizer(0,logicalStringLength-1,false);
+            // Positions 0..logicalStringLength-1 hold the run's distinct shapes once each. The
+            // answer's place in the run is blocked, so the distractors are the run's two others.
+            randomizer.randomRule.addBlock((shapes.Count-1)%logicalStringLength);
             // Shuffles which option object shows the correct answer, which always goes into
             // optionsIndexes[0].
             ArrayUtils.randomize(ref answerShapes);
@@ -184,7 +183,7 @@ namespace Games.cap5.cap5game3
             int [] sequence = new int[length];
             for (int i = 0; i < length; i++)
             {
-                // Values may repeat, so a row can contain the same shape more than once.
+                // _shapeRandomizer repeats no value, so the run's shapes differ; the row repeats the run.
                 sequence[i] = _shapeRandomizer.getRandom();
             }
             return sequence;
