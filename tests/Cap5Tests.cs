@@ -279,6 +279,25 @@ namespace Program.Tests
             Assert.Equal(0, Kit.Result);
         }
 
+        [Fact]
+        public void AWrongPickShownInALaterRoundIsNoLongerGrey()
+        {
+            UnityEngine.Random.InitState(1);
+            Build(slots: 6, lifes: 2);
+            var child = _options.First(o => o.CurrentChildIndex != Answer).CurrentChild;
+            Host.Click(child);
+            Host.Frame();
+            Assert.Equal(EDUGrayscale.ShaderName, child.GetComponent<SpriteRenderer>().material.name);
+            do
+            {
+                Pick(_options.Single(o => o.CurrentChildIndex == Answer));
+            } while (!_options.Any(o => o.CurrentChild == child) && Kit.Result == null);
+            Assert.Null(Kit.Result);
+            Assert.True(child.GetComponent<EDUGrayscale>() == null);
+            // Its own material again (none in this scene).
+            Assert.Null(child.GetComponent<SpriteRenderer>().material);
+        }
+
         private static ShapePuzzleGame Puzzle(out ObjectSequence[] options, out Transform slot)
         {
             Kit.Reset();

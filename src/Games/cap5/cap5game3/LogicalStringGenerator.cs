@@ -79,6 +79,7 @@ namespace Games.cap5.cap5game3
         private EduUtils.Sound.SoundClip _goodClickFXSound;
         
         private bool _extended;
+        private Material _defaultMaterial;
 
         #endregion
         
@@ -163,7 +164,9 @@ namespace Games.cap5.cap5game3
                 Debug.Log("Incorrect!");
                 //Incorrect! →  Play effect + grayscale
                 target.GetComponent<MouseEventSystem>().MouseEvent -= HandleSequenceClick;
-                // The grayscale component is never removed in this script.
+                // AddSequenceAnswerEvents removes the grayscale and gives this material back when
+                // the child is shown in a later round.
+                _defaultMaterial = target.GetComponent<SpriteRenderer>().material;
                 target.AddComponent<EDUGrayscale>();
                 _badClickFXSound.Play();
                 if (lifeHUD.decreaseLifes() <= 0)
@@ -217,6 +220,11 @@ namespace Games.cap5.cap5game3
         {
             foreach (var answerOption in answerOptions)
             {
+                if (answerOption.CurrentChild.TryGetComponent(out EDUGrayscale grayscale))
+                {
+                    Destroy(grayscale);
+                    answerOption.CurrentChild.GetComponent<SpriteRenderer>().material = _defaultMaterial;
+                }
                 // Removed first, so a child that is current in several rounds is subscribed once.
                 answerOption.CurrentChild.gameObject.GetOrAddComponent<MouseEventSystem>().MouseEvent -= HandleSequenceClick;
                 answerOption.CurrentChild.gameObject.GetOrAddComponent<MouseEventSystem>().MouseEvent += HandleSequenceClick;
