@@ -199,10 +199,11 @@ namespace Games.cap5.cap5game3
                 //destroy previous sequence
                 foreach (var spawnedShape in spawnedShapes)
                 {
-                    // This destroys only the row shapes. The question mark was only hidden and is
-                    // created again by DistributeShapes.
+                    // The row shapes; the question mark, hidden on the right answer, goes below.
+                    // DistributeShapes creates both again.
                     Destroy(spawnedShape.gameObject);
                 }
+                Destroy(_questionMark);
 
             }
 
