@@ -74,9 +74,9 @@ namespace Games.cap5.cap5game1
         private IEnumerator OnLockCoroutine()
         {
             // Waits one fixed step so the found colour is applied after the selection colour set
-            // in the same click.
+            // in the same click. A tile unlocked meanwhile stays white.
             yield return new WaitForFixedUpdate();
-            tileRenderer.color = _foundColor;
+            if (IsLocked) tileRenderer.color = _foundColor;
         }
         
         
