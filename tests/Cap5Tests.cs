@@ -16,14 +16,20 @@ namespace Program.Tests
     public class Cap5WordSearchTests
     {
         private const string Letters = "AĂÂBCDEFGHIJÎLMNOPRSTȚUVZȘ";
-        private readonly WordSearchGame _game;
-        private readonly GridRep _grid;
-        private readonly LifeHUD _lives;
+        private WordSearchGame _game;
+        private GridRep _grid;
+        private LifeHUD _lives;
         private readonly List<TileWord[]> _tileWords = new List<TileWord[]>();
 
         public Cap5WordSearchTests()
         {
+            Build(new[] { "CAL", "MARE" }, new[] { "SOARE" });
+        }
+
+        private void Build(params string[][] levels)
+        {
             Kit.Reset();
+            _tileWords.Clear();
             _grid = Scene.Obj("Grid").AddComponent<GridRep>();
             for (var r = 0; r < 6; r++)
             {
@@ -42,7 +48,7 @@ namespace Program.Tests
             }
             var configType = typeof(WordSearchGame).GetNestedType("LevelConfig", System.Reflection.BindingFlags.NonPublic);
             var configs = new List<object>();
-            foreach (var words in new[] { new[] { "CAL", "MARE" }, new[] { "SOARE" } })
+            foreach (var words in levels)
             {
                 var tileWords = words.Select(w =>
                 {
@@ -133,6 +139,22 @@ namespace Program.Tests
             Host.RunSeconds(0.2f);
             Assert.True(mare.Concat(words["CAL"]).All(t => !t.IsSelected));
             Assert.Equal(0, Kit.Result);
+        }
+
+        [Fact]
+        public void SixWordsFillingTheGridAreAllPlacedAndFound()
+        {
+            // Six words of six letters fit a 6x6 grid only as six rows or six columns.
+            UnityEngine.Random.InitState(2);
+            Build(new[] { "CASTEL", "PISICA", "BALENA", "CAMERA", "FLOARE", "PĂDURE" });
+            var words = Words();
+            Assert.Equal(6, words.Count);
+            foreach (var word in words)
+            {
+                word.Value.ForEach(Click);
+                Host.Frame();
+            }
+            Assert.Equal(1, Kit.RunToEnd());
         }
     }
 
@@ -258,17 +280,55 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ShapePuzzleRightOptionReplacesTheQuestionMarkAndGoesToTheCipher()
+        public void AWrongPickShownInALaterRoundIsNoLongerGrey()
+        {
+            UnityEngine.Random.InitState(1);
+            Build(slots: 6, lifes: 2);
+            var child = _options.First(o => o.CurrentChildIndex != Answer).CurrentChild;
+            Host.Click(child);
+            Host.Frame();
+            Assert.Equal(EDUGrayscale.ShaderName, child.GetComponent<SpriteRenderer>().material.name);
+            do
+            {
+                Pick(_options.Single(o => o.CurrentChildIndex == Answer));
+            } while (!_options.Any(o => o.CurrentChild == child) && Kit.Result == null);
+            Assert.Null(Kit.Result);
+            Assert.True(child.GetComponent<EDUGrayscale>() == null);
+            // Its own material again (none in this scene).
+            Assert.Null(child.GetComponent<SpriteRenderer>().material);
+        }
+
+        private static ShapePuzzleGame Puzzle(out ObjectSequence[] options, out Transform slot)
         {
             Kit.Reset();
-            var options = Options();
-            var slot = Scene.Obj("Slot", null, 0, 3.5f).transform;
+            options = Options();
+            slot = Scene.Obj("Slot", null, 0, 3.5f).transform;
             var umbrella = Scene.Add<UmbrellaCipher>(Scene.Obj("Umbrella"), "cipherTransforms", new[] { slot });
             var level = new Games.cap5.cap5game3.LevelConfig();
             Host.SetField(level, "shapeCount", 5);
             var game = Scene.Add<ShapePuzzleGame>(Scene.Obj("Game"), "levelConfigs", new[] { level }, "answerShapes", options,
                 "umbrellaCipher", umbrella, "questionMarkPrefab", Host.NewPrefab("QuestionMark"), "shapeSequencePrefab", ShapePrefab());
             Host.Frame();
+            return game;
+        }
+
+        [Fact]
+        public void ShapePuzzleOffersTheAnswerOnceBesideTwoOtherShapes()
+        {
+            for (var seed = 0; seed < 10; seed++)
+            {
+                UnityEngine.Random.InitState(seed);
+                var game = Puzzle(out var options, out _);
+                var shown = options.Select(o => o.CurrentChildIndex).ToList();
+                Assert.Equal(3, shown.Distinct().Count());
+                Assert.Contains(Host.GetField<ObjectSequence>(game, "correctShape").CurrentChildIndex, shown);
+            }
+        }
+
+        [Fact]
+        public void ShapePuzzleRightOptionReplacesTheQuestionMarkAndGoesToTheCipher()
+        {
+            var game = Puzzle(out var options, out var slot);
             var correct = Host.GetField<ObjectSequence>(game, "correctShape");
             Host.Click(options.First(o => o.CurrentChildIndex != correct.CurrentChildIndex).CurrentChild);
             Host.RunSeconds(1.5f);
