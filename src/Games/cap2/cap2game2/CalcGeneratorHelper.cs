@@ -81,15 +81,15 @@ namespace Games.cap2.cap2game2
             List<SimpleCalc> tempCalcs = new List<SimpleCalc>();
             // Tens values; the randomizer built from this array yields indexes into it, which are
             // then looked up here.
-            int[]            hundreds  = {10, 20, 30};
-            Randomizer       hundredRandomizer = new Randomizer(hundreds);
+            int[]            tens  = {10, 20, 30};
+            Randomizer       tensRandomizer = new Randomizer(tens);
 
             if (zu)
             {
                 Randomizer unitRandomizer = new Randomizer(1, 9);
                 for (int i = 0; i < count; i++)
                 {
-                    SimpleCalc.Create(hundreds[hundredRandomizer.getRandom()], unitRandomizer.getRandom(),
+                    SimpleCalc.Create(tens[tensRandomizer.getRandom()], unitRandomizer.getRandom(),
                         MathOperation.ADDITION, out SimpleCalc calc);
                     tempCalcs.Add(calc);
                 }
@@ -104,7 +104,7 @@ namespace Games.cap2.cap2game2
                 bigNumberRandomizer.randomRule.addBlock(30);
                 for (int i = 0; i < count; i++)
                 {
-                    SimpleCalc.Create(bigNumberRandomizer.getRandom(), hundreds[hundredRandomizer.getRandom()],
+                    SimpleCalc.Create(bigNumberRandomizer.getRandom(), tens[tensRandomizer.getRandom()],
                         MathOperation.ADDITION, out SimpleCalc calc);
                     tempCalcs.Add(calc);
                 }
