@@ -261,12 +261,12 @@ namespace Games.cap2.cap2game1
             string word = rebusWords[_rebusRandom.randomRule.getLastBlock()].Words[_wordIndex];
             for (var i = 0; i < imageSequence.children.Length; i++)
             {
-                AnimalLivingEnvironment.LivingEnvironment environmnet2 =
+                AnimalLivingEnvironment.LivingEnvironment imageEnvironment =
                     imageSequence.children[i].GetComponent<AnimalLivingEnvironment>().environmnet;
                 // Image names must hold the word after the first "-", and the image's habitat must
                 // match the puzzle's; -1 is returned when nothing matches.
                 if (imageSequence.children[i].name.Split("-")[1].ToLower() == word.ToLower() &&
-                    environmnet2 == rebusWords[_rebusRandom.randomRule.getLastBlock()].Environment)
+                    imageEnvironment == rebusWords[_rebusRandom.randomRule.getLastBlock()].Environment)
                 {
                     return i;
                 }
