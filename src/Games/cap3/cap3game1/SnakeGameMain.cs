@@ -105,7 +105,7 @@ namespace Games.cap3.cap3game1
                 _badFx.Play();
                 if (lifeHUD.decreaseLifes() <= 0)
                 {
-                    die(0);
+                    die(MainGameState.STATE_BAD);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace Games.cap3.cap3game1
             if (_currentSequenceIndex >= levelSequence.Length)
             {
                 Debug.Log("END GAME GOOD!");
-                die(1);
+                die(MainGameState.STATE_GOOD);
             }
             else
             {
