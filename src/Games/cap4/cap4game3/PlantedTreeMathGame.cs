@@ -163,7 +163,7 @@ namespace Games.cap4.cap4game3
 
                     else
                     {
-                        die(1);
+                        die(MainGameState.STATE_GOOD);
                         Debug.Log("END GAME GOOD!");
                     }
                 });
@@ -202,7 +202,7 @@ namespace Games.cap4.cap4game3
             if (lifeHud.decreaseLifes() <= 0)
             {
                 Debug.Log("END GAME BAD!");
-                die(0);
+                die(MainGameState.STATE_BAD);
             }
         }
 
