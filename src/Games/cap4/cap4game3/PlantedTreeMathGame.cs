@@ -211,14 +211,14 @@ namespace Games.cap4.cap4game3
         /// 10, two below 100, three otherwise. For an expected 47, only slots 0 and 1 may be
         /// active.
         /// </summary>
-        private bool IsValidResult(int result)
+        private bool IsValidResult(int expectedResult)
         {
-            if (result < 10)
+            if (expectedResult < 10)
             {
                 return resultSequences[0].gameObject.activeSelf && !resultSequences[1].gameObject.activeSelf && !resultSequences[2].gameObject.activeSelf;
             }
             
-            else if (result >= 10 && result < 100)
+            else if (expectedResult >= 10 && expectedResult < 100)
             {
                 return resultSequences[0].gameObject.activeSelf && resultSequences[1].gameObject.activeSelf && !resultSequences[2].gameObject.activeSelf;
             }
@@ -234,14 +234,14 @@ namespace Games.cap4.cap4game3
         /// only be called after that check passes. With expected 47, slot 1 showing 4 and slot 0
         /// showing 7, it gives 4*10+7 = 47.
         /// </summary>
-        private int CalculateResult(int result)
+        private int CalculateResult(int expectedResult)
         {
-            if (result < 10)
+            if (expectedResult < 10)
             {
                 return (int)resultSequences[0].CurrentChildIndex;   
             }
             
-            else if (result >= 10 && result < 100)
+            else if (expectedResult >= 10 && expectedResult < 100)
             {
                 return ((int)resultSequences[1].CurrentChildIndex * 10) + ((int)resultSequences[0].CurrentChildIndex);   
             }
