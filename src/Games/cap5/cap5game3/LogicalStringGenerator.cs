@@ -8,7 +8,7 @@ using EduUtils.Interface;
 using EduUtils.Sound;
 using EduUtils.Visual;
 using UnityEngine;
-using Random = EduUtils.GameUtil.Randomizer;
+using Randomizer = EduUtils.GameUtil.Randomizer;
 
 namespace Games.cap5.cap5game3
 {
@@ -45,7 +45,7 @@ namespace Games.cap5.cap5game3
 
         [SerializeField] private Transform[] cipherTransforms;
 
-        private Random _sequenceRandomizer;
+        private Randomizer _sequenceRandomizer;
         /// <summary>
         /// Turns the shape names in a sequence into child indexes of shapePrefab. Each name must
         /// match a key exactly, diacritics included, or the lookup in SelectSequence throws.
@@ -242,7 +242,7 @@ namespace Games.cap5.cap5game3
         private void SetAnswerOptions()
         {
             //randmize indexes
-            Random randmizer = new Random(spawnedShapes);
+            Randomizer randmizer = new Randomizer(spawnedShapes);
             // Blocks position 1 and the hidden last slot, so the random picks come from the other
             // shown shapes.
             randmizer.randomRule.addBlock(1);
