@@ -87,9 +87,9 @@ namespace Games.cap5.cap5game1
       {
         // Reaching this with _levelIndex at 0 would index -1, so the fade must only be started
         // after a level is won.
-        foreach (TileWord tile in levelConfigs[_levelIndex - 1].tileWords)
+        foreach (TileWord tileWord in levelConfigs[_levelIndex - 1].tileWords)
         {
-          tile.gameObject.SetActive(false);
+          tileWord.gameObject.SetActive(false);
         }
 
         for (int row = 0; row < grid.Length; row++)
@@ -124,9 +124,9 @@ namespace Games.cap5.cap5game1
     {
       _words = levelConfigs[_levelIndex].words;
 
-      foreach (TileWord tile in levelConfigs[_levelIndex].tileWords)
+      foreach (TileWord tileWord in levelConfigs[_levelIndex].tileWords)
       {
-        tile.gameObject.SetActive(true);
+        tileWord.gameObject.SetActive(true);
       }
 
       // Removing handlers before adding them keeps each tile subscribed once, even though this
@@ -140,9 +140,9 @@ namespace Games.cap5.cap5game1
 
     private void InitTileLetters()
     {
-      foreach (var tile in levelConfigs[_levelIndex].tileWords)
+      foreach (var tileWord in levelConfigs[_levelIndex].tileWords)
       {
-        tile.SetActive(false);
+        tileWord.SetActive(false);
       }
     }
 
