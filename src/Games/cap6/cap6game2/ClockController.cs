@@ -159,8 +159,7 @@ namespace Games.cap6.cap6game2
                 // A random variant is chosen inside each decoy group, so AM and PM forms and :00
                 // and :30 both appear.
                 Randomizer rnd = new Randomizer(randomAmPmHour);
-                string s = randomAmPmHour[rnd.getRandom()].ToString();
-                randomAmPmHourStrings.Add(s);
+                randomAmPmHourStrings.Add(randomAmPmHour[rnd.getRandom()].ToString());
             }
 
             return randomAmPmHourStrings.ToArray();
