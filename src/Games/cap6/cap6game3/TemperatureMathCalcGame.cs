@@ -31,7 +31,7 @@ namespace Games.cap6.cap6game3
         /// <summary>
         /// Last wrong value already charged a life; -1 means none yet this round.
         /// </summary>
-        private int _tempNumber = -1;
+        private int _lastWrongNumber = -1;
         private SimpleCalc _currentCalc;
         private SoundManager _soundManager;
         private SoundClip _correctAnswerSound;
@@ -46,7 +46,7 @@ namespace Games.cap6.cap6game3
         
         private void Start()
         {
-            _tempNumber = -1;
+            _lastWrongNumber = -1;
             AddMouseEvent(addButton, 1);
             AddMouseEvent(subButton, -1);
             checkButton.AddComponent<MouseEventSystem>().MouseEvent += CheckCalc;
@@ -81,9 +81,9 @@ namespace Games.cap6.cap6game3
                 calcEquation.OnAnswer();
                 starsFX.SetActive(true);
                 thermometer.SetTemperature(_currentCalc.getResult(),()=>GenerateCalc());
-            }else if (temperatureToAddNumber.CurrentChildIndex != _tempNumber )
+            }else if (temperatureToAddNumber.CurrentChildIndex != _lastWrongNumber )
             {
-                _tempNumber = (int)temperatureToAddNumber.CurrentChildIndex;
+                _lastWrongNumber = (int)temperatureToAddNumber.CurrentChildIndex;
                 _wrongAnswerSound.Play();
                 Debug.Log("Incorrect");
                 if (lifeHud.decreaseLifes() <= 0)
@@ -147,7 +147,7 @@ namespace Games.cap6.cap6game3
             _canClick = true;
             // Clears the wrong-answer memory so the first wrong value of the new round costs a
             // life.
-            _tempNumber = -1;
+            _lastWrongNumber = -1;
         }
     }
 }
