@@ -138,15 +138,15 @@ namespace Games.cap6.cap6game1
         {
             foreach (Transform needleTransform in needleTransforms)
             {
-                var go = Instantiate(needlePrefab, needleTransform);
-                go.gameObject.AddComponent<MouseEventSystem>().MouseEvent += OnNeedleClick;
+                var needle = Instantiate(needlePrefab, needleTransform);
+                needle.gameObject.AddComponent<MouseEventSystem>().MouseEvent += OnNeedleClick;
             }
         }
 
         private void SpawnNeedle(Transform parent)
         {
-            var go = Instantiate(needlePrefab, parent);
-            go.gameObject.AddComponent<MouseEventSystem>().MouseEvent += OnNeedleClick;
+            var needle = Instantiate(needlePrefab, parent);
+            needle.gameObject.AddComponent<MouseEventSystem>().MouseEvent += OnNeedleClick;
         }
 
         private void OnNeedleClick(GameObject target, MouseEventType type)
