@@ -163,9 +163,9 @@ namespace Games.cap7.cap7game1
                     }
 
                     // The open end of the last pipe in the chain is checked against the exit.
-                    var lastPipeColliders = getOutputColliders(pipes[pipes.Count - 1]);
+                    var lastPipeCollider = getOutputCollider(pipes[pipes.Count - 1]);
 
-                    if (lastPipeColliders.bounds.Intersects(lastCollider.bounds))
+                    if (lastPipeCollider.bounds.Intersects(lastCollider.bounds))
                     {
                         for (int i = 0; i < grid.rows; i++)
                             for (int j = 0; j < grid.cols; j++)
@@ -275,7 +275,7 @@ namespace Games.cap7.cap7game1
 
         private Pipe GetConnectedPipe(Pipe currentPipe, List<Pipe> allPipes)
         {
-            BoxCollider2D colliderToCheck = getOutputColliders(currentPipe);
+            BoxCollider2D colliderToCheck = getOutputCollider(currentPipe);
 
             if (colliderToCheck != null)
             {
@@ -314,7 +314,7 @@ namespace Games.cap7.cap7game1
         /// <summary>
         /// Returns the end opposite the input, or null while no input has been set.
         /// </summary>
-        private BoxCollider2D getOutputColliders(Pipe currentPipe)
+        private BoxCollider2D getOutputCollider(Pipe currentPipe)
         {
             if (currentPipe.inputIndex == 0)
                 return currentPipe.Colliders[1];
