@@ -21,8 +21,8 @@ namespace Games.cap8.cap8game1
         {
             if (Input.GetMouseButtonDown(0) && canShoot)
             {
-                var bit = Instantiate(projectilePrefab, spawnPoint.position, Quaternion.Euler(0,0,30));
-                MoveProjectile(bit);
+                var projectile = Instantiate(projectilePrefab, spawnPoint.position, Quaternion.Euler(0,0,30));
+                MoveProjectile(projectile);
             }
         }
 
