@@ -118,8 +118,8 @@ namespace Games.cap8.cap8game3
 
                 // Duration scales with distance so every lift moves at swapSpeed units per second
                 // toward y = 4.
-                float speed = Vector3.Distance(targetBall.transform.position, new Vector3(0, 4, 0)) / swapSpeed;
-                _selectedBall.transform.DOMoveY(4, speed)
+                float duration = Vector3.Distance(targetBall.transform.position, new Vector3(0, 4, 0)) / swapSpeed;
+                _selectedBall.transform.DOMoveY(4, duration)
                     .SetEase(Ease.Linear)
                     .OnComplete(() => CanSwap = true);
             }
