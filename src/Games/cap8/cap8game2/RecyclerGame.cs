@@ -54,7 +54,7 @@ namespace Games.cap8.cap8game2
         private SoundClip _correctAnswerSound;
         private SoundClip _wrongAnswerSound;
 
-        private int _spawnedWasteCount = 0;
+        private int _sortedWasteCount = 0;
 
         private void Start()
         {
@@ -90,7 +90,7 @@ namespace Games.cap8.cap8game2
                             Instantiate(starsFX, waste.transform.position, Quaternion.identity);
                             // Counts only correctly sorted pieces, so a win needs maxWasteCount
                             // correct sorts.
-                            if (++_spawnedWasteCount >= maxWasteCount)
+                            if (++_sortedWasteCount >= maxWasteCount)
                             {
                                 Debug.Log("Win");
                                 die(1);
