@@ -365,10 +365,10 @@ namespace MathUtil
 
             // Anything after a second '=' is ignored.
             string[] split = val.Split('=');
-            string llHS = split[0];
+            string lHS = split[0];
             string rHS = split[1];
 
-            string[] op = llHS.Split(operationTokens[operationCode]);
+            string[] op = lHS.Split(operationTokens[operationCode]);
             if (op.Length < 2 || op[0].Trim() == "" || op[1].Trim() == "" || rHS.Trim() == "")
                 return ParseResult.EMPTY_TERM;
 
