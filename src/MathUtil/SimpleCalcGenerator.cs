@@ -296,18 +296,18 @@ namespace MathUtil
             
             while(generated.Count < count)
             {
-                int cimporator = original;
+                int candidate = original;
                 int val = random.getRandom(true);
                 if (UnityEngine.Random.Range(0.0f, 1.0f) < 0.5f)
                     val *= -1;
 
-                cimporator += val;
+                candidate += val;
 
-                if(cimporator >= min && cimporator <= max)
+                if(candidate >= min && candidate <= max)
                 {
-                    if(!generated.Contains(cimporator))
+                    if(!generated.Contains(candidate))
                     {
-                        generated.Add(cimporator);
+                        generated.Add(candidate);
                     }
                 }
             }
