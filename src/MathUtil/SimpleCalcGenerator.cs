@@ -106,13 +106,13 @@ namespace MathUtil
                     return;
                 }
 
-                bool t = false;
+                bool anyTrue = false;
                 foreach(bool b in specialTrecereCheckParams)
                 {
                     if (b)
-                        t = true;
+                        anyTrue = true;
                 }
-                if(!t)
+                if(!anyTrue)
                 {
                     Debug.LogError("Invalid configuration: At least one element in specialTrecereCheckParams must be true!");
                     return;
