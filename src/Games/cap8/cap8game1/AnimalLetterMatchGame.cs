@@ -303,8 +303,8 @@ namespace Games.cap8.cap8game1
             Debug.Log("Finished!");
             cannon.canShoot = false;
 
-            var o = Instantiate(starsFX, Vector3.zero, Quaternion.identity);
-            o.ParticleSystemDone += EffectDone;
+            var stars = Instantiate(starsFX, Vector3.zero, Quaternion.identity);
+            stars.ParticleSystemDone += EffectDone;
         }
 
         /// <summary>
