@@ -597,7 +597,7 @@ public class MainBuruieni : MainGameScript
 
             // Integer division already truncates, e.g. 47 -> tens 4, units 7. Only two-digit
             // numbers fit the two digit slots.
-            int number = Mathf.FloorToInt((float)(corrNumbers[i] / 10));
+            int number = Mathf.FloorToInt(corrNumbers[i] / 10);
             int numberTwo = corrNumbers[i] % 10;
                        
             dividedNr.Add(number);
