@@ -597,11 +597,11 @@ public class MainBuruieni : MainGameScript
 
             // Integer division already truncates, e.g. 47 -> tens 4, units 7. Only two-digit
             // numbers fit the two digit slots.
-            int number = Mathf.FloorToInt(corrNumbers[i] / 10);
-            int numberTwo = corrNumbers[i] % 10;
+            int tens = Mathf.FloorToInt(corrNumbers[i] / 10);
+            int units = corrNumbers[i] % 10;
                        
-            dividedNr.Add(number);
-            dividedNr.Add(numberTwo);
+            dividedNr.Add(tens);
+            dividedNr.Add(units);
 
             
             plants[i].GetComponent<ObjectSequence>().CurrentChildIndex = (uint)plantNr[i];
