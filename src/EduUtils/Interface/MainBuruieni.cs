@@ -678,12 +678,12 @@ public class MainBuruieni : MainGameScript
 
 
                 clickedAlready.Add(target);
-                // die(0) ends the game when the last life is used.
+                // die(MainGameState.STATE_BAD) ends the game when the last life is used.
                 if (lifeHUD.decreaseLifes() == 0)
                 {
                     Debug.Log("end game bad!");
 
-                    die(0);
+                    die(MainGameState.STATE_BAD);
 
 
 
@@ -742,7 +742,7 @@ public class MainBuruieni : MainGameScript
         {
             Debug.Log("END GAME GOOD!!!");
 
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
         else
         {
