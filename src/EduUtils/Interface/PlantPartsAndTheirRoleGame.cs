@@ -132,7 +132,7 @@ namespace EduUtils.Interface
                         if (lifeHUD.decreaseLifes() <= 0)
                         {
                             Debug.Log("End game bad!");
-                            die(0);
+                            die(MainGameState.STATE_BAD);
                         }
                     }
                     break;
@@ -182,7 +182,7 @@ namespace EduUtils.Interface
                     if (!_textRandomizer.randomRule.hasNumbersLeft())
                     {
                         Debug.Log("End of game");
-                        die(1);
+                        die(MainGameState.STATE_GOOD);
                     }
                     else
                     {
