@@ -597,11 +597,11 @@ public class MainBuruieni : MainGameScript
 
             // Integer division already truncates, e.g. 47 -> tens 4, units 7. Only two-digit
             // numbers fit the two digit slots.
-            int number = Mathf.FloorToInt((float)(corrNumbers[i] / 10));
-            int numberTwo = corrNumbers[i] % 10;
+            int tens = Mathf.FloorToInt(corrNumbers[i] / 10);
+            int units = corrNumbers[i] % 10;
                        
-            dividedNr.Add(number);
-            dividedNr.Add(numberTwo);
+            dividedNr.Add(tens);
+            dividedNr.Add(units);
 
             
             plants[i].GetComponent<ObjectSequence>().CurrentChildIndex = (uint)plantNr[i];
@@ -678,12 +678,12 @@ public class MainBuruieni : MainGameScript
 
 
                 clickedAlready.Add(target);
-                // die(0) ends the game when the last life is used.
+                // die(MainGameState.STATE_BAD) ends the game when the last life is used.
                 if (lifeHUD.decreaseLifes() == 0)
                 {
                     Debug.Log("end game bad!");
 
-                    die(0);
+                    die(MainGameState.STATE_BAD);
 
 
 
@@ -742,7 +742,7 @@ public class MainBuruieni : MainGameScript
         {
             Debug.Log("END GAME GOOD!!!");
 
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
         else
         {
