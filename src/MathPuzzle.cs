@@ -95,7 +95,7 @@ public class MathPuzzle : MainGameScript
             // two-digit.
             if (asked == 0)
             {
-                type = (UnityEngine.Random.Range(0.0f, 1.0f) > 0.5f ? (int)(0) : (int)(1));
+                type = (UnityEngine.Random.Range(0.0f, 1.0f) > 0.5f ? 0 : 1);
             }
             else
             {
@@ -158,7 +158,7 @@ public class MathPuzzle : MainGameScript
             } while (numbers.Contains(answers[i]));
             numbers.Add(answers[i]);
             Debug.Log("answers[i]: " + answers[i]);
-            answerCat = (int)(answers[i] / 10);
+            answerCat = answers[i] / 10;
             Debug.Log("cat: " + answerCat);
             answerRest = answers[i] % 10;
             Debug.Log("rest: " + answerRest);
@@ -189,8 +189,8 @@ public class MathPuzzle : MainGameScript
         currentQuestionIndex = rndQuastion.getRandom();
         Debug.Log("currentQuestionIndex: " + currentQuestionIndex);
         Debug.Log("firstPartQuastions[currentQuestionIndex]: " + firstPartQuastions[currentQuestionIndex]);
-        int cat = (int)(firstPartQuastions[currentQuestionIndex] / 10),
-            rest = (int)(firstPartQuastions[currentQuestionIndex] % 10);
+        int cat = firstPartQuastions[currentQuestionIndex] / 10,
+            rest = firstPartQuastions[currentQuestionIndex] % 10;
         if (cat == 0)
         {
             firstPartQuestionNumbers[0].gameObject.SetActive(false);
@@ -205,8 +205,8 @@ public class MathPuzzle : MainGameScript
         }
         firstPartQuestionNumbers[1].setCurrentChildIndex(rest);
         Debug.Log("secondPartQuastions[currentQuestionIndex]: " + secondPartQuastions[currentQuestionIndex]);
-        cat = (int)(secondPartQuastions[currentQuestionIndex] / 10);
-        rest = (int)(secondPartQuastions[currentQuestionIndex] % 10);
+        cat = secondPartQuastions[currentQuestionIndex] / 10;
+        rest = secondPartQuastions[currentQuestionIndex] % 10;
         if (cat == 0)
         {
             secondPartQuestionNumbers[0].gameObject.SetActive(false);
