@@ -115,8 +115,8 @@ public class RoundTheNumberUpOrDown : MainGameScript
         numbers = new List<int>();
         goodLetterIndexes = new List<int>();
         // Numbers that round to the ten, e.g. 35..44 for 40, excluding 40 itself.
-        Randomizer tmp = new Randomizer(questionNumber-5, questionNumber+4, true);
-        tmp.randomRule.addBlock(questionNumber);
+        Randomizer rndRoundingNumber = new Randomizer(questionNumber-5, questionNumber+4, true);
+        rndRoundingNumber.randomRule.addBlock(questionNumber);
         for (int i = 0; i < puzzlePieces.Length; ++i)
         {
             if (!puzzlePieces[i].activeSelf)
@@ -139,7 +139,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
             if (i < currentWord.Length)
             {
                 do {
-                    number = tmp.getRandom();
+                    number = rndRoundingNumber.getRandom();
                 } while (numbers.Contains(number));
                 numbers.Add(number);
                 cat = (int)(number / 10);
