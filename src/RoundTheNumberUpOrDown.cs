@@ -142,8 +142,8 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     number = rndRoundingNumber.getRandom();
                 } while (numbers.Contains(number));
                 numbers.Add(number);
-                cat = (int)(number / 10);
-                rest = (int)(number % 10);
+                cat = number / 10;
+                rest = number % 10;
                 goodLetterIndexes.Add(j);
             }
             else
@@ -153,8 +153,8 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     number = rndNumber.getRandom();
                 } while ((number >= (questionNumber - 5) && number <= (questionNumber + 4)) || numbers.Contains(number));
                 numbers.Add(number);
-                cat = (int)(number / 10);
-                rest = (int)(number % 10);
+                cat = number / 10;
+                rest = number % 10;
             }
             if (cat == 0)
             {
