@@ -257,7 +257,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     {
                         canClick = false;
                         Debug.Log("END GAME BAD!!!");
-                        die(0);
+                        die(MainGameState.STATE_BAD);
                     }
                     // Recorded even after the game has ended, so the same piece cannot cost a life
                     // twice.
@@ -273,7 +273,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
         if (asked >= toAsk)
         {
             Debug.Log("END GAME GOOD!!!");
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
         else
         {
