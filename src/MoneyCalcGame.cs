@@ -74,7 +74,7 @@ public class MoneyCalcGame : MainGameScript
     /// Last wrong answer submitted on this level, so resubmitting the same wrong number costs no
     /// extra life; it is set back to -1 each time banknotes are drawn.
     /// </summary>
-    private int _tempIndex = -1;
+    private int _lastWrongAnswer = -1;
 
     private void Start()
     {
@@ -142,9 +142,9 @@ public class MoneyCalcGame : MainGameScript
                 }
                 else
                 {
-                    if (writtenSum != _tempIndex)
+                    if (writtenSum != _lastWrongAnswer)
                     {
-                        _tempIndex = writtenSum;
+                        _lastWrongAnswer = writtenSum;
                         _wrongAnswerSound.Play();
 
                         // decreaseLifes reports the lives left; at 0 or below, the round ends with
@@ -404,7 +404,7 @@ public class MoneyCalcGame : MainGameScript
 
         currentIndex = 0; // Reset the current index for new banknote values
 
-        _tempIndex = -1;
+        _lastWrongAnswer = -1;
 
         Debug.Log($"Generated Banknotes: {string.Join(", ", _banknotesValuesList)}. Total value: {total}");
     }
