@@ -151,7 +151,7 @@ public class MoneyCalcGame : MainGameScript
                         // die(0).
                         if (lifeHud.decreaseLifes() <= 0)
                         {
-                            die(0);
+                            die(MainGameState.STATE_BAD);
                             return;
                         }
 
@@ -178,7 +178,7 @@ public class MoneyCalcGame : MainGameScript
         }
         else
         {
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
     }
 
