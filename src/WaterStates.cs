@@ -118,13 +118,13 @@ public class WaterStates : MainGameScript
             {
                 int k = random.Next(n--);
 
-                GameObject objK = letters[imageIndex][n];
+                GameObject savedBlock = letters[imageIndex][n];
                 Vector3 pos = letters[imageIndex][n].transform.position;
 
                 letters[imageIndex][n].transform.position = letters[imageIndex][k].transform.position;
                 letters[imageIndex][n] = letters[imageIndex][k];
                 letters[imageIndex][k].transform.position = pos;
-                letters[imageIndex][k] = objK;
+                letters[imageIndex][k] = savedBlock;
 
 
             }
