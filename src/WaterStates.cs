@@ -288,9 +288,9 @@ public class WaterStates : MainGameScript
                 Debug.Log("Bad click");
 
                 // decreaseLifes returns the lives left; zero or less ends the game.
-                int gameState = lifeHUD.decreaseLifes();
+                int livesLeft = lifeHUD.decreaseLifes();
 
-                if (gameState <= 0)
+                if (livesLeft <= 0)
                 {
                     canClick = false;
 
