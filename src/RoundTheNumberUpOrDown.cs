@@ -115,8 +115,8 @@ public class RoundTheNumberUpOrDown : MainGameScript
         numbers = new List<int>();
         goodLetterIndexes = new List<int>();
         // Numbers that round to the ten, e.g. 35..44 for 40, excluding 40 itself.
-        Randomizer tmp = new Randomizer(questionNumber-5, questionNumber+4, true);
-        tmp.randomRule.addBlock(questionNumber);
+        Randomizer rndRoundingNumber = new Randomizer(questionNumber-5, questionNumber+4, true);
+        rndRoundingNumber.randomRule.addBlock(questionNumber);
         for (int i = 0; i < puzzlePieces.Length; ++i)
         {
             if (!puzzlePieces[i].activeSelf)
@@ -139,11 +139,11 @@ public class RoundTheNumberUpOrDown : MainGameScript
             if (i < currentWord.Length)
             {
                 do {
-                    number = tmp.getRandom();
+                    number = rndRoundingNumber.getRandom();
                 } while (numbers.Contains(number));
                 numbers.Add(number);
-                cat = (int)(number / 10);
-                rest = (int)(number % 10);
+                cat = number / 10;
+                rest = number % 10;
                 goodLetterIndexes.Add(j);
             }
             else
@@ -153,8 +153,8 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     number = rndNumber.getRandom();
                 } while ((number >= (questionNumber - 5) && number <= (questionNumber + 4)) || numbers.Contains(number));
                 numbers.Add(number);
-                cat = (int)(number / 10);
-                rest = (int)(number % 10);
+                cat = number / 10;
+                rest = number % 10;
             }
             if (cat == 0)
             {
@@ -257,7 +257,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
                     {
                         canClick = false;
                         Debug.Log("END GAME BAD!!!");
-                        die(0);
+                        die(MainGameState.STATE_BAD);
                     }
                     // Recorded even after the game has ended, so the same piece cannot cost a life
                     // twice.
@@ -273,7 +273,7 @@ public class RoundTheNumberUpOrDown : MainGameScript
         if (asked >= toAsk)
         {
             Debug.Log("END GAME GOOD!!!");
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
         else
         {

@@ -118,13 +118,13 @@ public class WaterStates : MainGameScript
             {
                 int k = random.Next(n--);
 
-                GameObject objK = letters[imageIndex][n];
+                GameObject savedBlock = letters[imageIndex][n];
                 Vector3 pos = letters[imageIndex][n].transform.position;
 
                 letters[imageIndex][n].transform.position = letters[imageIndex][k].transform.position;
                 letters[imageIndex][n] = letters[imageIndex][k];
                 letters[imageIndex][k].transform.position = pos;
-                letters[imageIndex][k] = objK;
+                letters[imageIndex][k] = savedBlock;
 
 
             }
@@ -288,9 +288,9 @@ public class WaterStates : MainGameScript
                 Debug.Log("Bad click");
 
                 // decreaseLifes returns the lives left; zero or less ends the game.
-                int gameState = lifeHUD.decreaseLifes();
+                int livesLeft = lifeHUD.decreaseLifes();
 
-                if (gameState <= 0)
+                if (livesLeft <= 0)
                 {
                     canClick = false;
 
