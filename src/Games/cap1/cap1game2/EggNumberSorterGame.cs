@@ -187,7 +187,7 @@ namespace Games.cap1.cap1game2
                     if (lifeHUD.decreaseLifes() <= 0)
                     {
                         Debug.Log("END GAME BAD");
-                        die(0);
+                        die(MainGameState.STATE_BAD);
                         return;
                     }
                     else
@@ -215,7 +215,7 @@ namespace Games.cap1.cap1game2
                 if (asked >= toAsk)
                 {
                     Debug.Log("END GAME GOOD");
-                    die(1);
+                    die(MainGameState.STATE_GOOD);
                 }
                 else
                 {

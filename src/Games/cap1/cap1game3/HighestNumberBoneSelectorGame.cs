@@ -143,7 +143,7 @@ namespace Games.cap1.cap1game3
                 // last life.
                 if (lifeHUD.decreaseLifes() <= 0)
                 {
-                    die(0);
+                    die(MainGameState.STATE_BAD);
                     Debug.Log("END GAME BAD");
                     return;
                 }
@@ -159,7 +159,7 @@ namespace Games.cap1.cap1game3
             if (bonesCount >= bones.Length)
             {
                 Debug.Log("END GAME GOOD!");
-                die(1);
+                die(MainGameState.STATE_GOOD);
                 return;
             }
 

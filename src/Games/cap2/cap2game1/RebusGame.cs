@@ -107,7 +107,7 @@ namespace Games.cap2.cap2game1
                         if (asked >= toAsk)
                         {
                             Debug.Log("END GAME GOOD!");
-                            die(1);
+                            die(MainGameState.STATE_GOOD);
                             return;
                         }
 
@@ -185,7 +185,7 @@ namespace Games.cap2.cap2game1
                     if (lifeHUD.decreaseLifes() <= 0)
                     {
                         Debug.Log("END GAME BAD!");
-                        die(0);
+                        die(MainGameState.STATE_BAD);
                     }
                     else
                     {

@@ -148,7 +148,7 @@ namespace Games.cap2.cap2game2
         void OnFinish()
         {
             Debug.Log("END GAME GOOD!");
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
 
         public void DoAsk()
@@ -208,7 +208,7 @@ namespace Games.cap2.cap2game2
             if (lifeHUD.decreaseLifes() <= 0)
             {
                 Debug.Log("END GAME BAD!");
-                die(0);
+                die(MainGameState.STATE_BAD);
             }
         }
     }

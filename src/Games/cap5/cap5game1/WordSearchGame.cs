@@ -294,7 +294,7 @@ namespace Games.cap5.cap5game1
         // end game
         Debug.Log("Game over");
         _canClick = false;
-        die(0);
+        die(MainGameState.STATE_BAD);
       }
     }
 
@@ -314,7 +314,7 @@ namespace Games.cap5.cap5game1
           }
         }
 
-        die(1);
+        die(MainGameState.STATE_GOOD);
         return;
       }
 

@@ -172,7 +172,7 @@ namespace Games.cap5.cap5game3
                 if (lifeHUD.decreaseLifes() <= 0)
                 {
                     Debug.Log("Game Over!");
-                    die(0);
+                    die(MainGameState.STATE_BAD);
                 }
             }
         }
@@ -185,7 +185,7 @@ namespace Games.cap5.cap5game3
             {
                 //finished game
                 Debug.Log("Game Over!");
-                die(1);
+                die(MainGameState.STATE_GOOD);
                 return;
             }
             LoadSequence();

@@ -131,7 +131,7 @@ namespace Games.cap6.cap6game1
 
         private void OnWin()
         {
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
 
         private void SpawnNeedles()

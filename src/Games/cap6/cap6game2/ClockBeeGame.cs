@@ -131,7 +131,7 @@ namespace Games.cap6.cap6game2
                 if (lifeHud.decreaseLifes() <= 0)
                 {
                     Debug.Log("End game bad!");
-                    die(0);
+                    die(MainGameState.STATE_BAD);
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace Games.cap6.cap6game2
         private void OnFinish()
         {
             Debug.Log("END GAME GOOD!");
-            die(1);
+            die(MainGameState.STATE_GOOD);
         }
     }
 }

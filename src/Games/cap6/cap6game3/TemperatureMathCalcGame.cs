@@ -89,7 +89,7 @@ namespace Games.cap6.cap6game3
                 if (lifeHud.decreaseLifes() <= 0)
                 {
                     Debug.Log("Game Over Bad");
-                    die(0);
+                    die(MainGameState.STATE_BAD);
                 }
             }
         }
@@ -126,7 +126,7 @@ namespace Games.cap6.cap6game3
             if (asked++ >= toAsk)
             {
                 Debug.Log("Game Over Good");
-                die(1);
+                die(MainGameState.STATE_GOOD);
                 return;
             }
             // Random.Range with int bounds excludes the upper bound, so rnd is 0 or 1. That picks

@@ -237,7 +237,7 @@ namespace Games.cap7.cap7game1
             else
             {
                 Debug.Log("EDN GAME");
-                die(1);
+                die(MainGameState.STATE_GOOD);
             }
         }
 

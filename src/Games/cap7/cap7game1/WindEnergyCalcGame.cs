@@ -69,7 +69,7 @@ namespace Games.cap7.cap7game1
             // finished its energy cycle.
             if (asked >= toAsk)
             {
-                die(1);
+                die(MainGameState.STATE_GOOD);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace Games.cap7.cap7game1
             if (lifeHud.decreaseLifes() <= 0)
             {
                 _canClick = false;
-                die(0);
+                die(MainGameState.STATE_BAD);
             }
 
             Debug.Log("Wrong Answer");

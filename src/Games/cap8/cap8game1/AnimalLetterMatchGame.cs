@@ -279,7 +279,7 @@ namespace Games.cap8.cap8game1
             if (lifeHud.decreaseLifes() <= 0)
             {
                 Debug.Log("Game Over!");
-                die(0);
+                die(MainGameState.STATE_BAD);
             }
         }
 
@@ -317,7 +317,7 @@ namespace Games.cap8.cap8game1
             if (_firstLevelWordsCount == 0 && _secondLevelWordsCount == 0)
             {
                 Debug.Log("END GAME!");
-                die(1);
+                die(MainGameState.STATE_GOOD);
             }
             else
             {

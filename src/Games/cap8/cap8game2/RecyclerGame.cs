@@ -93,7 +93,7 @@ namespace Games.cap8.cap8game2
                             if (++_sortedWasteCount >= maxWasteCount)
                             {
                                 Debug.Log("Win");
-                                die(1);
+                                die(MainGameState.STATE_GOOD);
                                 CancelInvoke();
                             }
                         }
@@ -104,7 +104,7 @@ namespace Games.cap8.cap8game2
                             if (lifeHud.decreaseLifes() <= 0)
                             {
                                 Debug.Log("Game Over");
-                                die(0);
+                                die(MainGameState.STATE_BAD);
                                 CancelInvoke();
                             }
                         }

@@ -122,7 +122,7 @@ namespace Games.cap8.cap8game3
             else 
             {
                 Debug.Log("END GAME");
-                die(1);
+                die(EduUtils.Interface.MainGameState.STATE_GOOD);
             }
         }
     }
