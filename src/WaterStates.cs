@@ -269,7 +269,7 @@ public class WaterStates : MainGameScript
                     randx = Random.Range(-8f, 8f);
                     randY = Random.Range(-3f, 5f);
 
-                    ParticleSystemCleaner mini = Instantiate(goodFX, new Vector3(randx, randY, 0f), Quaternion.identity);
+                    Instantiate(goodFX, new Vector3(randx, randY, 0f), Quaternion.identity);
                 }
 
 
