@@ -1,6 +1,6 @@
 /*
  * Shows a two-number sum or difference by pushing each operand into its number display and
- * switching the operator sequence to child 0 for MathOperation.ADD, otherwise child 1.
+ * switching the operator sequence to child 0 for MathOperation.ADDITION, otherwise child 1.
  */
 using EduUtils.Visual;
 using MathUtil;
